@@ -212,8 +212,8 @@ namespace Microsoft.Phone.Info
 
     public static class DeviceStatus
     {
-        public static string DeviceName { get; internal set; } = "StandInPhone";
-        public static string DeviceManufacturer { get; internal set; } = "StandIn";
+        public static string DeviceName { get; } = "StandInPhone";
+        public static string DeviceManufacturer { get; } = "StandIn";
         public static PowerSource PowerSource { get; internal set; }
         public static event EventHandler PowerSourceChanged;
 

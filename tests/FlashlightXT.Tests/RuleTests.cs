@@ -24,12 +24,12 @@ namespace FlashlightXT.Tests
             Assert.True(Get<Button>("PowerButton").IsEnabled);
             Assert.NotNull(Phone.Page.ApplicationBar);
 
-            Launch(cameraOpenSeconds: 1.5);
+            Launch(cameraOpenSeconds: 2);
             ProgressIndicator progress = Get<ProgressIndicator>("StatusIndicator");
             Assert.False(progress.IsVisible);
-            Phone.Wait(1.2);
+            Phone.Wait(1.3);
             Assert.True(progress.IsVisible);
-            Phone.Wait(0.5);
+            Phone.Wait(1);
             Assert.False(progress.IsVisible);
             Assert.False(Phone.IsTorchLit);
         }
