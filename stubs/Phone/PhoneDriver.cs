@@ -123,7 +123,7 @@ namespace PhoneStandIn
             FrameworkElement element = Find<FrameworkElement>(nameOrContent) ?? throw new ArgumentException("No element " + nameOrContent);
             if (!(element is Control control))
             {
-                Touch(nameOrContent, element.ActualWidth / 2, element.ActualHeight / 2);
+                Press(element, element.ActualWidth / 2, element.ActualHeight / 2, 0, 0);
             }
             else if (IsShown(control, false) && control.IsEnabled)
             {
@@ -146,10 +146,14 @@ namespace PhoneStandIn
             Drag(name, x, y, 0, 0);
         }
 
-        // Press at (x, y), move by (dx, dy) if either is not 0, and lift.
         public void Drag(string name, double x, double y, double dx, double dy)
         {
-            FrameworkElement element = Find<FrameworkElement>(name) ?? throw new ArgumentException("No element " + name);
+            Press(Find<FrameworkElement>(name) ?? throw new ArgumentException("No element " + name), x, y, dx, dy);
+        }
+
+        // Press at (x, y), move by (dx, dy) if either is not 0, and lift.
+        void Press(FrameworkElement element, double x, double y, double dx, double dy)
+        {
             if (IsShown(element, true))
             {
                 Input(() =>
@@ -275,7 +279,9 @@ namespace PhoneStandIn
             {
                 return "no element " + name;
             }
-            IEnumerable<string> values = DescribedProperties.Select(p => element.GetType().GetProperty(p)).Where(p => p != null).Select(p => p.Name + "=" + (p.GetValue(element) is SolidColorBrush brush ? (object)brush.Color : p.GetValue(element)));
+            // A brush is shown as its colour.
+            static object Shown(object value) => value is SolidColorBrush brush ? brush.Color : value;
+            IEnumerable<string> values = DescribedProperties.Select(p => element.GetType().GetProperty(p)).Where(p => p != null).Select(p => p.Name + "=" + Shown(p.GetValue(element)));
             return name + ": " + string.Join(" ", values);
         }
     }
