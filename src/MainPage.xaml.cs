@@ -515,7 +515,7 @@ namespace FlashlightXT
                 // one-second interval, so fast opens never flash it.
                 if (_cameraDevice == null)
                 {
-                    ShowIndeterminateStatus(true, "");
+                    ShowIndeterminateStatus(true, _warmingUpString);
                 }
             }
         }

@@ -29,6 +29,7 @@ namespace FlashlightXT.Tests
             Assert.False(progress.IsVisible);
             Phone.Wait(1.3);
             Assert.True(progress.IsVisible);
+            Assert.Equal(Application.Current.Resources["WarmingUpFlash"], progress.Text);
             Phone.Wait(1);
             Assert.False(progress.IsVisible);
             Assert.False(Phone.IsTorchLit);
