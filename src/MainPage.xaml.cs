@@ -1971,7 +1971,7 @@ namespace FlashlightXT
         {
             Point point = e.ManipulationOrigin;
             FrameworkElement element = (FrameworkElement)sender;
-            OnSaturationBrightnessSelectionChanged(point.X, point.Y, element.ActualWidth, element.ActualHeight * 2);
+            OnSaturationBrightnessSelectionChanged(point.X, point.Y, element.ActualWidth, element.ActualHeight);
             UpdateSaturationBrightnessIndicatorPosition(point.X, point.Y);
         }
 
@@ -1979,7 +1979,7 @@ namespace FlashlightXT
         {
             Point point = e.ManipulationOrigin;
             FrameworkElement element = (FrameworkElement)sender;
-            OnSaturationBrightnessSelectionChanged(point.X, point.Y, element.ActualWidth, element.ActualHeight * 2);
+            OnSaturationBrightnessSelectionChanged(point.X, point.Y, element.ActualWidth, element.ActualHeight);
             UpdateSaturationBrightnessIndicatorPosition(point.X, point.Y);
         }
 
@@ -1987,7 +1987,7 @@ namespace FlashlightXT
         {
             Point point = e.ManipulationOrigin;
             FrameworkElement element = (FrameworkElement)sender;
-            OnSaturationBrightnessSelectionChanged(point.X, point.Y, element.ActualWidth, element.ActualHeight * 2);
+            OnSaturationBrightnessSelectionChanged(point.X, point.Y, element.ActualWidth, element.ActualHeight);
             UpdateSaturationBrightnessIndicatorPosition(point.X, point.Y);
             SaturationBrightnessIndicator.Visibility = Visibility.Visible;
         }

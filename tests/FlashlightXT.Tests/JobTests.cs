@@ -111,7 +111,7 @@ namespace FlashlightXT.Tests
             Phone.Drag("HueRect", 30, 300, 0, -hueHeight / 4);
             Rectangle area = Get<Rectangle>("SaturationBrightnessRect");
             Phone.Touch("SaturationBrightnessRect", area.ActualWidth / 2, area.ActualHeight / 2);
-            Color picked = Color.FromArgb(255, 143, 191, 95);
+            Color picked = Color.FromArgb(255, 95, 127, 63);
             Assert.Equal(picked, ColorOf(Get<Rectangle>("ColorRect1").Fill));
 
             Phone.Back();

@@ -76,9 +76,7 @@ namespace FlashlightXT.Tests
             Assert.Equal(Color.FromArgb(255, 127, 0, 255), ColorOf(Get<Rectangle>("SampleRect").Fill));
 
             Rectangle area = Get<Rectangle>("SaturationBrightnessRect");
-            Phone.Touch("SaturationBrightnessRect", 0, area.ActualHeight / 2);
-            Assert.Equal(Color.FromArgb(255, 191, 191, 191), ColorOf(swatch.Fill));
-            Phone.Touch("SaturationBrightnessRect", 0, area.ActualHeight * 2);
+            Phone.Touch("SaturationBrightnessRect", 0, area.ActualHeight);
             Assert.Equal(Colors.Black, ColorOf(swatch.Fill));
 
             // Selecting the black swatch again puts the indicator at zero saturation and brightness.
@@ -87,6 +85,13 @@ namespace FlashlightXT.Tests
             TranslateTransform indicator = Get<TranslateTransform>("SaturationBrightnessIndicatorTransform");
             Assert.Equal(0, indicator.X);
             Assert.Equal(area.ActualHeight, indicator.Y);
+
+            // Reopening the picker puts the indicator back at the touched height.
+            Phone.Touch("SaturationBrightnessRect", 0, area.ActualHeight / 2);
+            Assert.Equal(Color.FromArgb(255, 127, 127, 127), ColorOf(swatch.Fill));
+            Phone.Back();
+            Phone.ChooseMenuItem("colors");
+            Assert.InRange(indicator.Y, area.ActualHeight / 2 - 2, area.ActualHeight / 2 + 2);
         }
 
         [Fact]
