@@ -242,6 +242,10 @@ namespace FlashlightXT
             PhoneApplicationFrame currentFrame = Application.Current.RootVisual as PhoneApplicationFrame;
             if (currentFrame != null)
             {
+                // Loaded runs again when the page is re-entered, so the handlers are removed first
+                // to keep each subscribed once.
+                currentFrame.Obscured -= RootFrame_Obscured;
+                currentFrame.Unobscured -= RootFrame_Unobscured;
                 currentFrame.Obscured += RootFrame_Obscured;
                 currentFrame.Unobscured += RootFrame_Unobscured;
             }
@@ -1472,7 +1476,12 @@ namespace FlashlightXT
                 // This is a one-shot timer. Each firing calls back into this method, which re-arms
                 // it for the next boundary. Keeping the reference lets
                 // ShutDownDeviceInfoBarComponents and SyncShowCurrentTimeSetting cancel the
-                // pending firing.
+                // pending firing, and lets a call made while one is pending cancel it here, so
+                // only one chain runs.
+                if (_timeIndicatorUpdateTimer != null)
+                {
+                    _timeIndicatorUpdateTimer.Cancel();
+                }
                 _timeIndicatorUpdateTimer = ThreadPoolTimer.CreateTimer(OnCurrentTimeIndicatorUpdateRequired, t3);
             }
         }
