@@ -527,7 +527,7 @@ namespace FlashlightXT
         private void PhoneApplicationPage_BackKeyPress(object sender, System.ComponentModel.CancelEventArgs e)
         {
             //
-            // If Settings Page is visible then slide it down and show the Main Pivot page withdbuilt-in animation
+            // If Settings Page is visible then slide it down and show the Main Pivot page with a built-in animation
             //
             if ((SettingsPage.Visibility == Visibility.Visible) && (SettingsPageTransform.X == 0))
             {
@@ -593,7 +593,7 @@ namespace FlashlightXT
                 e.Cancel = true;
             }
             //
-            // If About Page is visible then slide it down and show the Main Pivot page withdbuilt-in animation
+            // If About Page is visible then slide it down and show the Main Pivot page with a built-in animation
             //
             else if ((AboutPage.Visibility == Visibility.Visible) && (AboutPageTransform.X == 0))
             {
@@ -603,7 +603,7 @@ namespace FlashlightXT
                 e.Cancel = true;
             }
             //
-            // If Colors Page is visible then slide it down and show the Main Pivot page withdbuilt-in animation
+            // If Colors Page is visible then slide it down and show the Main Pivot page with a built-in animation
             //
             else if ((ColorsPage.Visibility == Visibility.Visible) && (ColorsPageTransform.X == 0))
             {
