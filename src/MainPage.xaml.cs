@@ -1466,12 +1466,12 @@ namespace FlashlightXT
             // Restart the task
             if (App.UserSettings.ShowInfoBarTime)
             {
-                DateTime t1 = DateTime.Now;
+                DateTime now = DateTime.Now;
                 // Truncate the current time to its whole minute, then add one, to get the next
-                // minute boundary. For example, at 10:41:23.4 this gives t2 = 10:42:00 and t3 =
-                // 36.6 s, so the clock text changes right when the minute turns.
-                DateTime t2 = new DateTime(t1.Year, t1.Month, t1.Day, t1.Hour, t1.Minute, 0).AddMinutes(1);
-                TimeSpan t3 = t2.Subtract(t1);
+                // minute boundary. For example, at 10:41:23.4 this gives nextMinute = 10:42:00 and
+                // timeToNextMinute = 36.6 s, so the clock text changes right when the minute turns.
+                DateTime nextMinute = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0).AddMinutes(1);
+                TimeSpan timeToNextMinute = nextMinute.Subtract(now);
 
                 // This is a one-shot timer. Each firing calls back into this method, which re-arms
                 // it for the next boundary. Keeping the reference lets
@@ -1482,7 +1482,7 @@ namespace FlashlightXT
                 {
                     _timeIndicatorUpdateTimer.Cancel();
                 }
-                _timeIndicatorUpdateTimer = ThreadPoolTimer.CreateTimer(OnCurrentTimeIndicatorUpdateRequired, t3);
+                _timeIndicatorUpdateTimer = ThreadPoolTimer.CreateTimer(OnCurrentTimeIndicatorUpdateRequired, timeToNextMinute);
             }
         }
         #endregion
