@@ -1277,7 +1277,7 @@ namespace FlashlightXT
         {
             // The completion callback may run off the UI thread. Only the device reference is
             // stored here, and all UI work is sent through the dispatcher.
-            _cameraDevice = (AudioVideoCaptureDevice)asyncInfo.GetResults();
+            _cameraDevice = asyncInfo.GetResults();
 
             this.Dispatcher.BeginInvoke(() =>
             {
